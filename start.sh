@@ -6,7 +6,7 @@ set -eu
 cd "$(dirname "$0")"
 need=""
 for p in mono-runtime mono-devel mono-fastcgi-server4 libmono-microsoft-web-infrastructure1.0-cil nginx python3-aiosmtpd openssl; do
-  dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
+  dpkg-query -W -f='${db:Status-Status}' "$p" 2>/dev/null | grep -qx installed || need="$need $p"
 done
 if [ -n "$need" ]; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null

@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 mkdir -p run
 setsid ./start.sh --no-smtp > run/test-site.log 2>&1 &
 site=$!
-trap 'kill -- -$site 2>/dev/null; wait $site 2>/dev/null' EXIT
+trap 'rc=$?; kill -- -$site 2>/dev/null; wait $site 2>/dev/null; exit $rc' EXIT
 until curl -sf -o /dev/null http://127.0.0.1:8080/; do
   kill -0 $site 2>/dev/null || { cat run/test-site.log; exit 1; }
   sleep 1
