@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Builds and starts the site through start.sh without its SMTP stand-ins (the tests start their own
 # on ports 25 and 587), runs the tests and stops what it started.
-set -eu
+set -u
 cd "$(dirname "$0")"
 mkdir -p run
 setsid ./start.sh --no-smtp > run/test-site.log 2>&1 &
