@@ -19,8 +19,10 @@ if [ ! -f run/cert.pem ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
     -addext "subjectAltName=DNS:localhost,DNS:smtp.gmail.com" -keyout run/key.pem -out run/cert.pem 2>/dev/null
 fi
-# Mono checks the stand-in's certificate against its own trust store.
-cert-sync --quiet run/cert.pem
+# Mono checks the stand-in's certificate against its own trust store, which cert-sync makes the
+# same as the list it is given: the system's CAs and this certificate.
+cat /etc/ssl/certs/ca-certificates.crt run/cert.pem > run/trust.pem
+cert-sync --quiet run/trust.pem
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 trap 'exit 130' INT TERM
 fastcgi-mono-server4 --applications=/:"$PWD/src" --socket=tcp:127.0.0.1:9000 &
