@@ -15,8 +15,9 @@ fi
 grep -q 'smtp\.gmail\.com' /etc/hosts || echo '127.0.0.1 smtp.gmail.com' >> /etc/hosts
 dotnet build src -nologo -v q
 mkdir -p run mail
+# Each certificate gets a subject of its own: Mono's store keeps one certificate a subject.
 if [ ! -f run/cert.pem ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost/O=SiteSylaVex $(date +%s%N)" \
     -addext "subjectAltName=DNS:localhost,DNS:smtp.gmail.com" -keyout run/key.pem -out run/cert.pem 2>/dev/null
 fi
 # Mono checks the stand-in's certificate against its own trust store, which cert-sync makes the
