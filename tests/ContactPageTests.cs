@@ -86,6 +86,8 @@ namespace SiteSylaVex.Tests
         {
             using (var local = new SmtpStandIn(25))
             {
+                // The send methods are not actions: a request for one is not found and mails nothing.
+                Assert.Equal(HttpStatusCode.NotFound, Http.GetAsync("Index/sendMailSuccess?nome=Ana").Result.StatusCode);
                 // A second send in the same session fails if the Success view leaves TempData unread.
                 for (var sent = 1; sent <= 2; sent++)
                 {
@@ -108,6 +110,7 @@ namespace SiteSylaVex.Tests
         {
             using (var report = new SmtpStandIn(587))
             {
+                Assert.Equal(HttpStatusCode.NotFound, Http.GetAsync("Index/sendMailError?x=fake").Result.StatusCode);
                 Assert.Contains("Ocorreu um erro ao enviar sua mensagem.", Post("Ana", "ana@mail.example"));
                 var mail = Assert.Single(report.Messages);
                 Assert.Contains("To: developer@mail.example", mail);

@@ -5,6 +5,7 @@ using System.Web.Mvc;
 using System.Text;
 using System.Net;
 using System.Net.Mail;
+using System.Configuration;
 
 namespace SiteSylaVex.Controllers
 {
@@ -85,6 +86,7 @@ namespace SiteSylaVex.Controllers
         /// Sets ViewBag.enviado to true only after Send returns; any exception sets it to false and
         /// stores the text in msgErroSuccess.
         /// </summary>
+        [NonAction]
         public void sendMailSuccess(Models.ContatoMOD dadosTela)
         {
             //CRIA UMA INSTANCIA DA MENSAGEM...
@@ -145,7 +147,7 @@ namespace SiteSylaVex.Controllers
                 //CASO AUTENTICAÇÃO NÃO SEJA DEFAULT = FALSE...
                 SMTP.UseDefaultCredentials = false;
                 //LOGIN E SENHA
-                SMTP.Credentials = new NetworkCredential("contact@school.example", "<SMTP_PASSWORD>");
+                SMTP.Credentials = new NetworkCredential("contact@school.example", ConfigurationManager.AppSettings["SmtpPassword"]);
                 //AUTENTIQUE O DOMINIO...
                 SMTP.EnableSsl = true;
                 //ENVIA O E-MAIL...
@@ -153,6 +155,7 @@ namespace SiteSylaVex.Controllers
 
                 //OBJETO OTIMIZADO PARA BAIXO CONSUMO...
                 objEmail.Dispose();
+                SMTP.Dispose();
 
                 // Set last so that a throw from Send or Dispose leaves the flag false via the
                 // catch.
@@ -161,8 +164,7 @@ namespace SiteSylaVex.Controllers
             }
             catch (Exception ex)
             {
-                // On failure objEmail is not disposed, since Dispose sits after Send inside the
-                // try.
+                objEmail.Dispose();
                 ViewBag.msgErroSuccess = ex.ToString();
                 ViewBag.enviado = false;
             }
@@ -176,6 +178,7 @@ namespace SiteSylaVex.Controllers
         /// x is the error text to report and is HTML-encoded as well, so angle brackets in a stack
         /// trace show literally.
         /// </summary>
+        [NonAction]
         public void sendMailError(Models.ContatoMOD dadosTela, string x)
         {
 
@@ -242,7 +245,7 @@ namespace SiteSylaVex.Controllers
                 //CASO AUTENTICAÇÃO NÃO SEJA DEFAULT = FALSE...
                 SMTP.UseDefaultCredentials = false;
                 //LOGIN E SENHA
-                SMTP.Credentials = new NetworkCredential("test.sender@mail.example", "<ERROR_SMTP_PASSWORD>");
+                SMTP.Credentials = new NetworkCredential("test.sender@mail.example", ConfigurationManager.AppSettings["ErrorSmtpPassword"]);
                 //AUTENTIQUE O DOMINIO...
                 SMTP.EnableSsl = true;
 
@@ -251,10 +254,12 @@ namespace SiteSylaVex.Controllers
 
                 //OBJETO OTIMIZADO PARA BAIXO CONSUMO...
                 objEmail.Dispose();
+                SMTP.Dispose();
 
             }
             catch (Exception ex)
             {
+                objEmail.Dispose();
                 // Stored but not read by Index, so a failed report is silent to the visitor.
                 ViewBag.msgErroError = ex.ToString();
             }
