@@ -110,7 +110,7 @@ namespace SiteSylaVex.Tests
         {
             using (var report = new SmtpStandIn(587))
             {
-                Assert.Equal(HttpStatusCode.NotFound, Http.GetAsync("Index/sendMailError?x=fake").Result.StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, Http.GetAsync("Index/sendMailError?erroRetorno=fake").Result.StatusCode);
                 Assert.Contains("Ocorreu um erro ao enviar sua mensagem.", Post("Ana", "ana@mail.example"));
                 var mail = Assert.Single(report.Messages);
                 Assert.Contains("To: developer@mail.example", mail);

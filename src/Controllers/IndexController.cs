@@ -175,11 +175,11 @@ namespace SiteSylaVex.Controllers
         #region SEND EMAIL ERROR
 
         /// <summary>
-        /// x is the error text to report and is HTML-encoded as well, so angle brackets in a stack
-        /// trace show literally.
+        /// erroRetorno is the error text to report and is HTML-encoded as well, so angle brackets in a
+        /// stack trace show literally.
         /// </summary>
         [NonAction]
-        public void sendMailError(Models.ContatoMOD dadosTela, string x)
+        public void sendMailError(Models.ContatoMOD dadosTela, string erroRetorno)
         {
 
             //CRIA UMA INSTANCIA DA MENSAGEM...
@@ -218,7 +218,7 @@ namespace SiteSylaVex.Controllers
                 strMail.Append("<br />");
                 strMail.Append("<br />");
                 strMail.Append("<strong>Erro ao enviar:");
-                strMail.Append("<p style=\"color:red;\">" + HttpUtility.HtmlEncode(x) + "</p></strong>");
+                strMail.Append("<p style=\"color:red;\">" + HttpUtility.HtmlEncode(erroRetorno) + "</p></strong>");
 
 
                 //QUEM VAI RECEBER A MENSAGEM...  
